@@ -29,6 +29,7 @@ public class Umbrella : MonoBehaviour
     private MovementType correctMovement;
 
     private float currentKnockUpSpead;
+    private int knockCount;
     private float currentVerticalSpeed; 
 
     [Tooltip("How fast do you float while holding the umbrella up")]
@@ -397,7 +398,7 @@ public class Umbrella : MonoBehaviour
 
                 //at very low values sometimes floatingspeed becomes unstable.
                 //to fix this we set floatingspeed to original when it reaches the minimum speed before becoming unstable.
-                if (floatingSpeed > originalMovementSpeed - slowDownSpeed / 2.0f * Mathf.Sin(originalMovementSpeed) && floatingSpeed < originalMovementSpeed + slowDownSpeed / 2.0f * Mathf.Sin(originalMovementSpeed))
+                if (floatingSpeed > originalMovementSpeed - slowDownSpeed / 2.0f && floatingSpeed < originalMovementSpeed + slowDownSpeed / 2.0f)
                 {
                     floatingSpeed = originalMovementSpeed;
                 }
@@ -458,9 +459,10 @@ public class Umbrella : MonoBehaviour
     //push us away
     IEnumerator GotShot(float waitingtime)
     {
-        // Each knock starts its own timer. An earlier timer can end a later knock before its full
-        // BounceLength.
+        // Each knock starts its own timer; only the latest knock's timer ends it.
+        int knock = ++knockCount;
         yield return new WaitForSeconds(waitingtime);
-        movementType = MovementType.Normal;
+        if (knock == knockCount)
+            movementType = MovementType.Normal;
     }
 }

@@ -214,4 +214,23 @@ public class UmbrellaTests
         Step(1);
         Assert.Equal("(1.78, 3.57, 0.00)", speed.ToString());
     }
+
+    [Fact]
+    public void ALaterKnockLastsItsFullBounceLength()
+    {
+        Step(1);
+        umbrella.smallBounce(new Vector3(1, 0, 0));
+        Step(75);
+        umbrella.smallBounce(new Vector3(0, 1, 0));
+        Step(99);
+        Assert.Equal("(0.00, 4.00, 0.00)", speed.ToString());
+    }
+
+    [Fact]
+    public void AfterAKnockTheFloatSettlesAtItsRestSpeed()
+    {
+        umbrella.smallBounce(new Vector3(1, 2, 0));
+        Step(500);
+        Assert.Equal(1, umbrella.floatingSpeed);
+    }
 }

@@ -41,7 +41,6 @@ namespace UnityEngine
     public static class Mathf
     {
         public static float Abs(float f) { return Math.Abs(f); }
-        public static float Sin(float f) { return MathF.Sin(f); }
     }
 
     public class TooltipAttribute : Attribute
