@@ -98,10 +98,8 @@ public class Umbrella : MonoBehaviour
             // Advances one step clockwise through the eight states; 7 wraps to 0. The target angle
             // is 360 - 45*state taken mod 360, so state 1 aims at 315 degrees and state 0 at 0.
             state = (state + 1) % 8;
-            int delta = 360 - 45 * state;
-            int angle = delta % 360;
             rotationDirection = -1;
-            rotationTarget = angle;
+            rotationTarget = (360 - 45 * state) % 360;
             rotationToDO = 45f;
         }
     }
@@ -116,10 +114,8 @@ public class Umbrella : MonoBehaviour
             if (state == -1) state = 7;
             // Left turns count state downward but the angle upward, so state 7 aims at 45 degrees
             // and state 0 at 0.
-            int delta = 360 - 45 * state;
-            int angle = delta % 360;
             rotationDirection = 1;
-            rotationTarget = angle;
+            rotationTarget = (360 - 45 * state) % 360;
             rotationToDO = 45f;
         }
     }
