@@ -30,7 +30,7 @@ public class Umbrella : MonoBehaviour
 
     private float currentKnockUpSpead;
     private int knockCount;
-    private float currentVerticalSpeed; 
+    private float currentSideSpeed; 
 
     [Tooltip("How fast do you float while holding the umbrella up")]
     public float floatingSpeed = 1;
@@ -145,7 +145,7 @@ public class Umbrella : MonoBehaviour
             currentSpeed = currentKnockUpSpead * Vector3.Normalize(knockUpDirection);
             // The x speed and floatingSpeed are overwritten during a knock, so each state eases
             // back from the knocked values once Normal returns.
-            currentVerticalSpeed = currentSpeed.x;
+            currentSideSpeed = currentSpeed.x;
             floatingSpeed=-currentSpeed.y;
         }
         else
@@ -190,19 +190,19 @@ public class Umbrella : MonoBehaviour
             }
 
             //vertical adapt speed
-            float desiredVerticalSpeed = desiredSpeed.x;
+            float desiredSideSpeed = desiredSpeed.x;
 
             // The sideways speed moves toward its target by at most VerticalAdaptSpeed per call.
             // At 0.01, going from 0 to 1 takes 100 calls. Within one step it snaps exactly to the
             // target.
-            float dif = desiredVerticalSpeed - currentVerticalSpeed;
+            float dif = desiredSideSpeed - currentSideSpeed;
             if (dif > VerticalAdaptSpeed)
-                currentVerticalSpeed += VerticalAdaptSpeed;
+                currentSideSpeed += VerticalAdaptSpeed;
             else if (dif < -VerticalAdaptSpeed)
-                currentVerticalSpeed -= VerticalAdaptSpeed;
-            else currentVerticalSpeed = desiredVerticalSpeed;
+                currentSideSpeed -= VerticalAdaptSpeed;
+            else currentSideSpeed = desiredSideSpeed;
 
-            currentSpeed = new Vector3(currentVerticalSpeed, desiredSpeed.y, 0);
+            currentSpeed = new Vector3(currentSideSpeed, desiredSpeed.y, 0);
         }
 
         return currentSpeed;
